@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace launcher
+{
+    public partial class App : Application
+    {
+    }
+}
