@@ -112,7 +112,6 @@ namespace launcher.ViewModels
                         switch (Updaters[SelectedGame.Name].Status)
                         {
                             case UpdaterStatus.CheckingForUpdate:
-                            case UpdaterStatus.Ready:
                             case UpdaterStatus.Updating:
                             case UpdaterStatus.VerifyingInstallation:
                                 return false;
@@ -146,7 +145,6 @@ namespace launcher.ViewModels
                     switch (Updaters[SelectedGame.Name].Status)
                     {
                         case UpdaterStatus.CheckingForUpdate:
-                        case UpdaterStatus.Ready:
                         case UpdaterStatus.Updating:
                         case UpdaterStatus.VerifyingInstallation:
                             return false;
@@ -238,9 +236,9 @@ namespace launcher.ViewModels
                 switch (Updaters[SelectedGame.Name].Status)
                 {
                     case UpdaterStatus.CheckingForUpdate:
-                    case UpdaterStatus.NeedsInstall:
-                    case UpdaterStatus.NeedsUpdate:
+                    case UpdaterStatus.Ready:
                     case UpdaterStatus.Updating:
+                    case UpdaterStatus.VerifyingInstallation:
                         return false;
                     default:
                         return true;

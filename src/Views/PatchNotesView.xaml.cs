@@ -1,3 +1,4 @@
+using launcher.ViewModels;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using mshtml;
@@ -12,6 +13,8 @@ namespace launcher.Views
             // Subscribed after InitializeComponent, which creates the browser; this fires after
             // every navigation, so each new page is restyled.
             PatchNotesBrowser.LoadCompleted += PatchNotesBrowser_LoadCompleted;
+            // The DataContext holds the feed item once the view is loaded.
+            Loaded += (s, e) => PatchNotesBrowser.NavigateToString(((PatchNotesViewModel) DataContext).Content);
         }
 
         private void PatchNotesBrowser_LoadCompleted(object sender, NavigationEventArgs e)

@@ -1,0 +1,7 @@
+namespace launcher.Messages
+{
+    public enum ModalCommands
+    {
+        Close
+    }
+}

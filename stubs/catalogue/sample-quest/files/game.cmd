@@ -1,0 +1,3 @@
+@echo off
+echo Sample Quest started with: %*
+pause

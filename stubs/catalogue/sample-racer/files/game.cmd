@@ -1,0 +1,3 @@
+@echo off
+echo Sample Racer started with: %*
+pause
