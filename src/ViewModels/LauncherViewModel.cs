@@ -88,23 +88,37 @@ namespace launcher.ViewModels
                         // This assumes SelectedGame is set and has an updater registered under its
                         // Name.
                         var updater = Updaters[SelectedGame.Name];
+                        // The status is captured so a failed check can restore it instead of
+                        // leaving the game stuck.
+                        var preCheckStatus = updater.Status;
                         updater.Status = UpdaterStatus.CheckingForUpdate;
 
-                        using (var client = new WebClient())
+                        try
                         {
-                            // The manifest is replaced first, so CheckForUpdate compares against
-                            // fresh data.
-                            updater.Manifest =
-                                new UpdaterManifest(await client.DownloadStringTaskAsync(SelectedGame.Manifest));
+                            using (var client = new WebClient())
+                            {
+                                // The manifest is replaced first, so CheckForUpdate compares against
+                                // fresh data.
+                                updater.Manifest =
+                                    new UpdaterManifest(await client.DownloadStringTaskAsync(SelectedGame.Manifest));
+                            }
+
+                            // Only the up-to-date case gets a message; a found update shows through
+                            // the presentation.
+                            if (!updater.CheckForUpdate())
+                                Messenger.Default.Send(new ModalMessage(MessageType.Message, "Up to date",
+                                    "Your game client is currently up to date."));
+                        }
+                        catch (Exception e)
+                        {
+                            Messenger.Default.Send(new ModalMessage(MessageType.Error, "Error", e.Message));
+                            updater.Status = preCheckStatus;
                         }
 
-                        // Only the up-to-date case gets a message; a found update shows through
-                        // the presentation.
-                        if (!updater.CheckForUpdate())
-                            Messenger.Default.Send(new ModalMessage(MessageType.Message, "Up to date",
-                                "Your game client is currently up to date."));
-
                         UpdatePresentation(SelectedGame, updater);
+                        // The status changed inside an async continuation, so WPF is asked to
+                        // re-query CanExecute for the buttons and menu items.
+                        CommandManager.InvalidateRequerySuggested();
                     },
                     o =>
                     {
@@ -328,6 +342,9 @@ namespace launcher.ViewModels
             {
                 Messenger.Default.Send(new ModalMessage(MessageType.Fatal, "Fatal Error",
                     $"A fatal error occured while loading the game manifest:\n\n{e.Message}"));
+                // The launcher closes, and its empty game list must not be saved over the
+                // settings file.
+                return;
             }
 
             try
