@@ -342,8 +342,8 @@ namespace launcher.ViewModels
             {
                 Messenger.Default.Send(new ModalMessage(MessageType.Fatal, "Fatal Error",
                     $"A fatal error occured while loading the game manifest:\n\n{e.Message}"));
-                // The launcher closes, and its empty game list must not be saved over the
-                // settings file.
+                // The launcher closes, and a game list that did not load, empty or partial, must
+                // not be saved over the settings file.
                 return;
             }
 
