@@ -400,8 +400,8 @@ namespace launcher.ViewModels
                 foreach (var i in localGames)
                 {
                     // Process defaults.
-                    foreach (var cofniguration in i.Configuration)
-                        cofniguration.Enabled = cofniguration.OnByDefault;
+                    foreach (var configuration in i.Configuration)
+                        configuration.Enabled = configuration.OnByDefault;
                     
                     Games.Add(i);
                 }
