@@ -190,14 +190,14 @@ namespace launcher.ViewModels
                     // Space is checked on the drive holding the launcher's executable. First
                     // throws when no drive root matches, and the outer catch reports that.
                     var installationSize = fileList.Sum(x => x.Bytes);
-                    var dl =
+                    var drive =
                         DriveInfo.GetDrives().First(d =>
                             d.RootDirectory.FullName == Path.GetPathRoot(Assembly.GetEntryAssembly().Location));
                     var sz = ByteSuffix.ToSize(installationSize, ByteSuffix.SizeUnits.MB);
 
                     // For example, 3,000,000,000 bytes needed with 2,500,000,000 free stops the
                     // install here.
-                    if (dl.TotalFreeSpace < installationSize)
+                    if (drive.TotalFreeSpace < installationSize)
                     {
                         Messenger.Default.Send(new ModalMessage(MessageType.Error, "Error",
                             $"This install requires {sz} MBs of space.\n\nPlease clear up disk space and try again."));
